@@ -152,7 +152,7 @@ namespace MassLynxClassLibrary
         }
 
         /// <summary>
-        /// Returns null for every index, both inside and outside the range.
+        /// Returns the record at index, read through GetRecordsBlockByBlock, or null past the end.
         /// </summary>
         public MassLynxLibraryRecord this[int index]
         {
@@ -164,7 +164,7 @@ namespace MassLynxClassLibrary
                     // Not great practice but avoid exceptions
                     return null;
                 }
-                return null;
+                return (MassLynxLibraryRecord)GetRecordsBlockByBlock(index, 1)[0];
             }
         }
 

@@ -58,12 +58,7 @@ namespace MassLynxClassLibrary
         private static extern IntPtr GetTextPtr(IntPtr pThis, IntPtr pRecord);
         [DllImport(LIBRARY_UTILITIES_DLL_NAME, CallingConvention = CallingConvention.ThisCall, EntryPoint = "?GetFlags@CLibraryInterface@@QBEPBDPAVCLibraryRecord@@@Z")]
         private static extern IntPtr GetFlagsPtr(IntPtr pThis, IntPtr pRecord);
-        /// <summary>
-        /// The entry point differs from the other string getters by taking an extra integer
-        /// argument and returning a double, while the managed signature declares two arguments and
-        /// a pointer result.
-        /// </summary>
-        [DllImport(LIBRARY_UTILITIES_DLL_NAME, CallingConvention = CallingConvention.ThisCall, EntryPoint = "?GetFilter@CLibraryInterface@@QBENPAVCLibraryRecord@@H@Z")]
+        [DllImport(LIBRARY_UTILITIES_DLL_NAME, CallingConvention = CallingConvention.ThisCall, EntryPoint = "?GetFilter@CLibraryInterface@@QBEPBDPAVCLibraryRecord@@@Z")]
         private static extern IntPtr GetFilterPtr(IntPtr pThis, IntPtr pRecord);
         [DllImport(LIBRARY_UTILITIES_DLL_NAME, CallingConvention = CallingConvention.ThisCall, EntryPoint = "?GetSpectrumLength@CLibraryInterface@@QBEHPAVCLibraryRecord@@@Z")]
         public static extern int GetSpectrumLength(IntPtr pThis, IntPtr pRecord);

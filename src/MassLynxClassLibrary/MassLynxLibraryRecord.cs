@@ -69,6 +69,11 @@ namespace MassLynxClassLibrary
         }
         public void Show(bool detailed)
         {
+            UtilityClassLibrary.QPDebug.WriteLine("{0}", ToString());
+            if (detailed)
+            {
+                MassLynxClassLibrary.Library.MassIntensityPair.Show(GetMassIntenstiyPairs(SpectrumLength));
+            }
         }
     }
 }

@@ -28,6 +28,7 @@ namespace MassLynxClassLibrary.Library
         }
         public void Show()
         {
+            UtilityClassLibrary.QPDebug.WriteLine("{0} {1}", mass, intensity);
         }
         /// <summary>
         /// Returns null, not an empty list, when the arrays differ in length; a null array throws.
@@ -47,8 +48,18 @@ namespace MassLynxClassLibrary.Library
             }  
             return pairs;
         }
+        /// <summary>
+        /// Shows each pair; a null list, as an empty spectrum gives, shows nothing.
+        /// </summary>
         public static void Show(List<MassIntensityPair> pairs)
         {
+            if (pairs != null)
+            {
+                foreach (MassIntensityPair pair in pairs)
+                {
+                    pair.Show();
+                }
+            }
         }
     }
 }
