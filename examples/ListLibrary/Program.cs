@@ -2,32 +2,39 @@ using System;
 using System.Collections.Generic;
 using MassLynxClassLibrary;
 using MassLynxClassLibrary.Library;
+using NistClassLibrary;
 
 namespace ListLibrary
 {
     /// <summary>
-    /// ListLibrary FILE: prints the library's name, its number of records and each record with its details and peaks.
+    /// ListLibrary FILE: prints the library's name, its number of records and each record with its details and peaks,
+    /// read through MassLynxLibraryFile and then through NistLibraryFile.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
             using (MassLynxLibraryFile file = new MassLynxLibraryFile())
+            using (NistLibraryFile nistFile = new NistLibraryFile())
             {
-                if (args.Length != 1 || !file.OpenLibrary(args[0], 0))
+                if (args.Length != 1 || !file.OpenLibrary(args[0], 0) || !nistFile.OpenLibrary(args[0], 0))
                 {
                     Console.WriteLine("Cannot open the library file [{0}]: usage ListLibrary FILE", string.Join(" ", args));
                     return 1;
                 }
-                Print(file.GetLibraryName(), file.NumberOfRecords, file.GetRecords(file.NumberOfRecords));
+                Print("MassLynx", file.GetLibraryName(), file.NumberOfRecords, file.GetRecords(file.NumberOfRecords));
+                // NistLibraryFile.GetRecords needs at least one record.
+                int numberOfRecords = nistFile.NumberOfRecords;
+                Print("Nist", nistFile.GetLibraryName(), numberOfRecords, numberOfRecords > 0 ? nistFile.GetRecords(numberOfRecords) : null);
                 file.CloseLibrary();
+                nistFile.CloseLibrary();
             }
             return 0;
         }
 
-        private static void Print(string libraryName, int numberOfRecords, List<ILibraryRecord> records)
+        private static void Print(string kind, string libraryName, int numberOfRecords, List<ILibraryRecord> records)
         {
-            Console.WriteLine("{0}: {1} records", libraryName, numberOfRecords);
+            Console.WriteLine("{0} library {1}: {2} records", kind, libraryName, numberOfRecords);
             foreach (ILibraryRecord record in records ?? new List<ILibraryRecord>())
             {
                 Console.WriteLine("{0} mass {1}, {2}", record, record.Mass, record.Info);

@@ -124,6 +124,9 @@ namespace NistClassLibrary
 
         }
 
+        /// <summary>
+        /// Returns the record at index, read through GetRecordsBlockByBlock, or null past the end.
+        /// </summary>
         public NistLibraryRecord this[int index]
         {
             get
@@ -134,7 +137,7 @@ namespace NistClassLibrary
                     // Not great practice but avoid exceptions
                     return null;
                 }
-                return null;
+                return (NistLibraryRecord)GetRecordsBlockByBlock(index, 1)[0];
             }
         }
         public int NumberOfRecords

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native LibraryUtilities.dll, a Windows x86 C++ library that can't be had here:
  * its entry points as plain C functions, which Mono's dllmap (the .dll.config files beside this file)
- * joins to the managed DllImports. It reads a plain-text library file in the NIST MSP layout:
+ * joins to the managed DllImports of both the MassLynx and the Nist interface. It reads a plain-text library file in the NIST MSP layout:
  * records parted by a blank line, each of 'Key: value' lines, then 'Num Peaks: N' and N lines of
  * 'mass intensity'. Keys it does not know are skipped.
  */
@@ -10,8 +10,8 @@
 #include <stdlib.h>
 #include <string.h>
 
-enum { NAME, FORMULA, CAS, TEXT, FLAGS, FILTER, NUMBER_OF_FIELDS };
-static const char *keys[NUMBER_OF_FIELDS] = { "Name", "Formula", "CAS#", "Text", "Flags", "Filter" };
+enum { NAME, FORMULA, CAS, TEXT, FLAGS, FILTER, SYNONYMS, COMMENTS, NUMBER_OF_FIELDS };
+static const char *keys[NUMBER_OF_FIELDS] = { "Name", "Formula", "CAS#", "Text", "Flags", "Filter", "Synon", "Comments" };
 
 typedef struct
 {
@@ -125,8 +125,13 @@ int OpenLibrary(Library *library, const char *path, unsigned int openFlags)
         for (int f = 0; f < NUMBER_OF_FIELDS; f++)
             if (!strcmp(line, keys[f]))
             {
+                /* A record's Synon lines are joined by "; "; another key's last line stands. */
+                char *old = f == SYNONYMS ? record->field[f] : NULL, *joined;
+                if (asprintf(&joined, "%s%s%s", old ? old : "", old ? "; " : "", value) < 0)
+                    joined = NULL;
                 free(record->field[f]);
-                record->field[f] = strdup(value);
+                record->field[f] = joined;
+                break;
             }
     }
     free(line);
@@ -174,6 +179,8 @@ char *GetCAS(Library *library, Record *record) { return Copy(record->field[CAS])
 char *GetText(Library *library, Record *record) { return Copy(record->field[TEXT]); }
 char *GetFlags(Library *library, Record *record) { return Copy(record->field[FLAGS]); }
 char *GetFilter(Library *library, Record *record) { return Copy(record->field[FILTER]); }
+char *GetSynonyms(Library *library, Record *record) { return Copy(record->field[SYNONYMS]); }
+char *GetComments(Library *library, Record *record) { return Copy(record->field[COMMENTS]); }
 
 double GetMass(Library *library, Record *record)
 {
