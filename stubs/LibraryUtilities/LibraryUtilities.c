@@ -1,9 +1,9 @@
 /*
  * Stand-in for the native LibraryUtilities.dll, a Windows x86 C++ library that can't be had here:
  * its entry points as plain C functions, which Mono's dllmap (the .dll.config files beside this file)
- * joins to the managed DllImports of both the MassLynx and the Nist interface. It reads a plain-text library file in the NIST MSP layout:
- * records parted by a blank line, each of 'Key: value' lines, then 'Num Peaks: N' and N lines of
- * 'mass intensity'. Keys it does not know are skipped.
+ * joins to the managed DllImports of both the MassLynx and the Nist interface. It reads a plain-text
+ * library file in the NIST MSP layout: records parted by a blank line, each of 'Key: value' lines,
+ * then 'Num Peaks: N' and N lines of 'mass intensity'. Keys it does not know are skipped.
  */
 #define _GNU_SOURCE
 #include <stdio.h>
