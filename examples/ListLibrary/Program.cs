@@ -23,9 +23,7 @@ namespace ListLibrary
                     return 1;
                 }
                 Print("MassLynx", file.GetLibraryName(), file.NumberOfRecords, file.GetRecords(file.NumberOfRecords));
-                // NistLibraryFile.GetRecords needs at least one record.
-                int numberOfRecords = nistFile.NumberOfRecords;
-                Print("Nist", nistFile.GetLibraryName(), numberOfRecords, numberOfRecords > 0 ? nistFile.GetRecords(numberOfRecords) : null);
+                Print("Nist", nistFile.GetLibraryName(), nistFile.NumberOfRecords, nistFile.GetRecords(nistFile.NumberOfRecords));
                 file.CloseLibrary();
                 nistFile.CloseLibrary();
             }

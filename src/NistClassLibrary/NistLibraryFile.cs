@@ -84,8 +84,8 @@ namespace NistClassLibrary
         }
 
         /// <summary>
-        /// Unlike the MassLynx version, the native return count is ignored and exactly numRecords
-        /// pointers are built. The count must therefore not exceed what the native call filled.
+        /// Builds one record for each that the native call returns, so a request past the end of the
+        /// library, or for no records, gives a shorter or empty list.
         /// </summary>
         public List<MassLynxClassLibrary.ILibraryRecord> GetRecords(int startIndex, int numRecords)
         {
@@ -93,12 +93,15 @@ namespace NistClassLibrary
 
             IntPtr pRec = IntPtr.Zero;		// Used as pRecords
             int sizeOfObject = 0;
-            NistLibraryInterface.GetRecords(instanceHandle, out pRec, startIndex, numRecords, out sizeOfObject);
+            int nReturned = NistLibraryInterface.GetRecords(instanceHandle, out pRec, startIndex, numRecords, out sizeOfObject);
 
-            IntPtr[] intPtrRecords = new IntPtr[numRecords];
-            Copy(pRec, intPtrRecords, numRecords, sizeOfObject);
+            IntPtr[] intPtrRecords = new IntPtr[nReturned];
+            if (nReturned > 0)
+            {
+                Copy(pRec, intPtrRecords, nReturned, sizeOfObject);
+            }
             // Create an managed array of NistRecords
-            for (int n = 0; n < numRecords; n++)
+            for (int n = 0; n < nReturned; n++)
             {
                 NistLibraryRecord nistRecord = GetRecordUsingIntPtr(intPtrRecords[n]);
                 // Called on every record as it is added to the list.

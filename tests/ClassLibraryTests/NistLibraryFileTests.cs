@@ -55,6 +55,8 @@ namespace ClassLibraryTests
             Assert.Contains("Blank, , , ", output);
             Assert.Contains("Water, , H2O, ", output);
             Assert.Contains("18 999", output);
+            Assert.Equal(new[] { "Water" }, file.GetRecords(2, 5).Select(r => r.Name));
+            Assert.Empty(file.GetRecords(0));
             output = TestLibrary.DebugOutput(() => file.GetRecordsBlockByBlock(0, 1));
             Assert.Contains("Found [1] Nist Library Records in [" + Path.GetFileName(path), output);
         }
