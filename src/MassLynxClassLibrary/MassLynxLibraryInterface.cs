@@ -71,52 +71,52 @@ namespace MassLynxClassLibrary
         /// </summary>
         public static string GetLibraryName(IntPtr pThis)
         {
-            IntPtr pRecord = GetLibraryNamePtr(pThis);
-            string name = Marshal.PtrToStringAnsi(pRecord);
-            FreeCoTaskMem(pRecord);
+            IntPtr pName = GetLibraryNamePtr(pThis);
+            string name = Marshal.PtrToStringAnsi(pName);
+            FreeCoTaskMem(pName);
             return name;
         }
         public static string GetFormula(IntPtr pThis, IntPtr pRecord)
         {
-            IntPtr pRec = GetFormulaPtr(pThis, pRecord);
-            string formula = Marshal.PtrToStringAnsi(pRec);
-            FreeCoTaskMem(pRec);
+            IntPtr pFormula = GetFormulaPtr(pThis, pRecord);
+            string formula = Marshal.PtrToStringAnsi(pFormula);
+            FreeCoTaskMem(pFormula);
             return formula;
         }
         public static string GetCAS(IntPtr pThis, IntPtr pRecord)
         {
-            IntPtr pRec = GetCASPtr(pThis, pRecord);
-            string cas = Marshal.PtrToStringAnsi(pRec);
-            FreeCoTaskMem(pRec);
+            IntPtr pCAS = GetCASPtr(pThis, pRecord);
+            string cas = Marshal.PtrToStringAnsi(pCAS);
+            FreeCoTaskMem(pCAS);
             return cas;
         }
         public static string GetName(IntPtr pThis, IntPtr pRecord)
         {
-            IntPtr pRec = GetNamePtr(pThis, pRecord);
-            string name = Marshal.PtrToStringAnsi(pRec);
-            FreeCoTaskMem(pRec);
+            IntPtr pName = GetNamePtr(pThis, pRecord);
+            string name = Marshal.PtrToStringAnsi(pName);
+            FreeCoTaskMem(pName);
             return name;
         }
         public static string GetText(IntPtr pThis, IntPtr pRecord)
         {
             // Returned pointer has to be freed after use
-            IntPtr pRec = GetTextPtr(pThis, pRecord);
-            string text = Marshal.PtrToStringAnsi(pRec);
-            FreeCoTaskMem(pRec);
+            IntPtr pText = GetTextPtr(pThis, pRecord);
+            string text = Marshal.PtrToStringAnsi(pText);
+            FreeCoTaskMem(pText);
             return text;
         }
         public static string GetFlags(IntPtr pThis, IntPtr pRecord)
         {
-            IntPtr pRec = GetFlagsPtr(pThis, pRecord);
-            string flags = Marshal.PtrToStringAnsi(pRec);
-            FreeCoTaskMem(pRec);
+            IntPtr pFlags = GetFlagsPtr(pThis, pRecord);
+            string flags = Marshal.PtrToStringAnsi(pFlags);
+            FreeCoTaskMem(pFlags);
             return flags;
         }
         public static string GetFilter(IntPtr pThis, IntPtr pRecord)
         {
-            IntPtr pRec = GetFilterPtr(pThis, pRecord);
-            string filter = Marshal.PtrToStringAnsi(pRec);
-            FreeCoTaskMem(pRec);
+            IntPtr pFilter = GetFilterPtr(pThis, pRecord);
+            string filter = Marshal.PtrToStringAnsi(pFilter);
+            FreeCoTaskMem(pFilter);
             return filter;
         }
         /// <summary>
