@@ -79,17 +79,17 @@ namespace MassLynxClassLibrary
             {
                 numRecords = NumberOfRecords;
             }
-            IntPtr pRec = IntPtr.Zero;		// Used as pRecords
+            IntPtr pRecords = IntPtr.Zero;
             int sizeOfObject = 0;
             // The native side hands back one contiguous block of records plus the size of each,
             // which Copy turns into per-record pointers.
-            int nReturned = MassLynxLibraryInterface.GetRecordsBlockByBlock(instanceHandle, out pRec, startIndex, numRecords, out sizeOfObject);
+            int nReturned = MassLynxLibraryInterface.GetRecordsBlockByBlock(instanceHandle, out pRecords, startIndex, numRecords, out sizeOfObject);
             if (nReturned > 0)
             {
                 // Prepare the new list of records
                 List<ILibraryRecord> rec = new List<ILibraryRecord>(nReturned);
                 IntPtr[] intPtrRecords = new IntPtr[nReturned];
-                Copy(pRec, intPtrRecords, nReturned, sizeOfObject);
+                Copy(pRecords, intPtrRecords, nReturned, sizeOfObject);
                 UtilityClassLibrary.QPDebug.WriteLine("Found [{0}] MassLynx Library Records in [{1}]", nReturned, MassLynxLibraryInterface.GetLibraryName(instanceHandle) + "]");
                 for (int n = 0; n < nReturned; n++)
                 {
@@ -113,15 +113,15 @@ namespace MassLynxClassLibrary
                 throw new System.Exception("Error : Request for Maximum number of MassLynx Library records exceeded in library" + 
                     MassLynxLibraryInterface.GetLibraryName(instanceHandle));
             }
-            IntPtr pRec = IntPtr.Zero;		// Used as pRecords
+            IntPtr pRecords = IntPtr.Zero;
             int sizeOfObject = 0;
-            int nReturned = MassLynxLibraryInterface.GetRecords(instanceHandle, out pRec, numRecords, out sizeOfObject);
+            int nReturned = MassLynxLibraryInterface.GetRecords(instanceHandle, out pRecords, numRecords, out sizeOfObject);
             if (nReturned > 0)
             {
                 // Prepare the new list of records
                 List<ILibraryRecord> rec = new List<ILibraryRecord>(numRecords);
                 IntPtr[] intPtrRecords = new IntPtr[nReturned];
-                Copy(pRec, intPtrRecords, nReturned, sizeOfObject);
+                Copy(pRecords, intPtrRecords, nReturned, sizeOfObject);
                 UtilityClassLibrary.QPDebug.WriteLine("Found [{0}] MassLynx Library Records in [{1}]", nReturned, MassLynxLibraryInterface.GetLibraryName(instanceHandle) + "]");
                 for (int n = 0; n < nReturned; n++)
                 {

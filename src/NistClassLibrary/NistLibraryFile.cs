@@ -63,15 +63,15 @@ namespace NistClassLibrary
             {
                 numRecords = NumberOfRecords;
             }
-            IntPtr pRec = IntPtr.Zero;		// Used as pRecords
+            IntPtr pRecords = IntPtr.Zero;
             int sizeOfObject = 0;
-            int nReturned = NistLibraryInterface.GetRecordsBlockByBlock(instanceHandle, out pRec, startIndex, numRecords, out sizeOfObject);
+            int nReturned = NistLibraryInterface.GetRecordsBlockByBlock(instanceHandle, out pRecords, startIndex, numRecords, out sizeOfObject);
             if (nReturned > 0)
             {
                 // Prepare the new list of records
                 List<MassLynxClassLibrary.ILibraryRecord> rec = new List<MassLynxClassLibrary.ILibraryRecord>(nReturned);
                 IntPtr[] intPtrRecords = new IntPtr[nReturned];
-                Copy(pRec, intPtrRecords, nReturned, sizeOfObject);
+                Copy(pRecords, intPtrRecords, nReturned, sizeOfObject);
                 UtilityClassLibrary.QPDebug.WriteLine("Found [{0}] Nist Library Records in [{1}]", nReturned, NistLibraryInterface.GetLibraryName(instanceHandle) + "]");
                 for (int n = 0; n < nReturned; n++)
                 {
@@ -91,14 +91,14 @@ namespace NistClassLibrary
         {
             List<MassLynxClassLibrary.ILibraryRecord> rec = new List<MassLynxClassLibrary.ILibraryRecord>(numRecords);
 
-            IntPtr pRec = IntPtr.Zero;		// Used as pRecords
+            IntPtr pRecords = IntPtr.Zero;
             int sizeOfObject = 0;
-            int nReturned = NistLibraryInterface.GetRecords(instanceHandle, out pRec, startIndex, numRecords, out sizeOfObject);
+            int nReturned = NistLibraryInterface.GetRecords(instanceHandle, out pRecords, startIndex, numRecords, out sizeOfObject);
 
             IntPtr[] intPtrRecords = new IntPtr[nReturned];
             if (nReturned > 0)
             {
-                Copy(pRec, intPtrRecords, nReturned, sizeOfObject);
+                Copy(pRecords, intPtrRecords, nReturned, sizeOfObject);
             }
             // Create an managed array of NistRecords
             for (int n = 0; n < nReturned; n++)
