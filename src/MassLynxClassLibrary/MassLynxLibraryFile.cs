@@ -93,8 +93,7 @@ namespace MassLynxClassLibrary
                 UtilityClassLibrary.QPDebug.WriteLine("Found [{0}] MassLynx Library Records in [{1}]", nReturned, MassLynxLibraryInterface.GetLibraryName(instanceHandle) + "]");
                 for (int n = 0; n < nReturned; n++)
                 {
-                    MassLynxLibraryRecord lynxRecord = GetLibraryRecordUsingIntPtr(intPtrRecords[n]);
-                    rec.Add(lynxRecord);
+                    rec.Add(GetLibraryRecordUsingIntPtr(intPtrRecords[n]));
                 }
                 return rec;
             }
@@ -125,8 +124,7 @@ namespace MassLynxClassLibrary
                 UtilityClassLibrary.QPDebug.WriteLine("Found [{0}] MassLynx Library Records in [{1}]", nReturned, MassLynxLibraryInterface.GetLibraryName(instanceHandle) + "]");
                 for (int n = 0; n < nReturned; n++)
                 {
-                    MassLynxLibraryRecord lynxRecord = GetLibraryRecordUsingIntPtr(intPtrRecords[n]);
-                    rec.Add(lynxRecord);
+                    rec.Add(GetLibraryRecordUsingIntPtr(intPtrRecords[n]));
                 }
                 return rec;
             }
@@ -158,8 +156,7 @@ namespace MassLynxClassLibrary
         {
             get
             {
-                int length = NumberOfRecords;
-                if (index >= length)
+                if (index >= NumberOfRecords)
                 {
                     // Not great practice but avoid exceptions
                     return null;

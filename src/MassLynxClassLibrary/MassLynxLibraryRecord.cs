@@ -57,8 +57,7 @@ namespace MassLynxClassLibrary
 			float[] pfIntensities = new float[maxNumber];
             if (MassLynxLibraryInterface.GetMassIntenstiyPairs(parentLibraryFile.InstanceHandle, recordHandle, ref pfMasses, ref pfIntensities, maxNumber) > 0)
 			{
-				List<MassLynxClassLibrary.Library.MassIntensityPair> pairs = MassLynxClassLibrary.Library.MassIntensityPair.CreateList(pfMasses, pfIntensities);
-				return pairs;
+				return MassLynxClassLibrary.Library.MassIntensityPair.CreateList(pfMasses, pfIntensities);
 			}
 			return null;
 		}

@@ -75,8 +75,7 @@ namespace NistClassLibrary
                 UtilityClassLibrary.QPDebug.WriteLine("Found [{0}] Nist Library Records in [{1}]", nReturned, NistLibraryInterface.GetLibraryName(instanceHandle) + "]");
                 for (int n = 0; n < nReturned; n++)
                 {
-                    NistLibraryRecord nistRecord = GetRecordUsingIntPtr(intPtrRecords[n]);
-                    rec.Add(nistRecord);
+                    rec.Add(GetRecordUsingIntPtr(intPtrRecords[n]));
                 }
                 return rec;
             }
@@ -134,8 +133,7 @@ namespace NistClassLibrary
         {
             get
             {
-                int length = NumberOfRecords;
-                if (index >= length )
+                if (index >= NumberOfRecords)
                 {
                     // Not great practice but avoid exceptions
                     return null;
